@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Uddi;
+using Microsoft.Uddi.Api;
+using System.Windows.Forms;
+using System.Threading;
+
+namespace UDDI_Search
+{
+    /// <summary>
+    /// Fill url, business, tmodel and service before calling Search. The three strings are trimmed
+    /// or compared, so null values throw.
+    /// </summary>
+    public class UDDISearch
+    {
+        // UDDI Server Address
+        private string _url;
+        public string url
+        {
+            get { return _url; }
+            set { _url = value; }
+        }
+
+        // The selected business
+        private string _business;
+        public string business
+        {
+            get { return _business; }
+            set { _business = value; }
+        }
+
+        // The designated service(s) (tModel)
+        private string _tmodel;
+        public string tmodel
+        {
+            get { return _tmodel; }
+            set { _tmodel = value; }
+        }
+
+        // Search Service details 
+        private string _service;
+        public string service
+        {
+            get { return _service; }
+            set { _service = value; }
+        }
+
+        // Case sensitive match
+        private bool _caseSensitive;
+        public bool caseSensitive
+        {
+            get { return _caseSensitive; }
+            set { _caseSensitive = value; }
+
+        }
+
+        // Exact or Partial Match
+        private bool _exactMatch;
+        public bool exactMatch
+        {
+            get { return _exactMatch; }
+            set { _exactMatch = value; }
+
+        }
+
+        // Initialise the Search Service qualifiers
+        private void Init_FindService()
+        {
+            _qualifiers = new FindQualifierCollection();
+            
+            // defines the qualifiers for the search 
+            if (exactMatch)
+                _qualifiers.Add(FindQualifier.ExactNameMatch);
+            if (caseSensitive)
+                _qualifiers.Add(FindQualifier.CaseSensitiveMatch);
+
+            _qualifiers.Capacity = 1000;
+
+            _tTModelKeys = new StringCollection();
+
+            // A null tmodel throws here, before any query is sent; Search reports that as a
+            // general error.
+            if (tmodel.Trim() != String.Empty)
+            {
+                // using FindTModel as it is paramterised by the query
+                FindTModel findtmodel = new FindTModel();
+                // OrAllKeys lets a service match any of the collected tModel keys instead of all
+                // of them.
+                findtmodel.FindQualifiers.Add(FindQualifier.OrAllKeys);
+                findtmodel.Name = tmodel;
+
+                try
+                {
+                    // list of all tModels in the registry matching the query
+                    TModelList tList = findtmodel.Send();
+
+                    // When no tModel matches, _tTModelKeys stays empty and the service search runs
+                    // without a tModel filter, not with one that matches nothing.
+                    if (tList.TModelInfos.Count == 0) return;
+
+                    // for each tmodel found add the key to _tTModelKeys
+                    foreach (Microsoft.Uddi.ServiceType.TModelInfo info in tList.TModelInfos)
+                       _tTModelKeys.Add(info.TModelKey);
+                }
+                catch (Exception) 
+                { 
+                    // no tmodel found ignore
+                }
+            }
+        }
+
+  /***************************************************************************
+   *       Search method           *
+   **********************************/
+
+        // search for service(s)
+        public List<List<SVInfo>> Search()
+        {
+            
+            try
+            {
+
+                // Inquire is static, so the URL and authentication mode set here apply to every
+                // later request from this process.
+                Inquire.Url = url;
+                Inquire.AuthenticationMode = AuthenticationMode.UddiAuthentication;
+
+                // Initialise the search components 
+                Init_FindService();
+
+                // Search with Business provided
+                if (business.Trim() != String.Empty)
+                {
+                    // Explore_Business returns null, with no message, when no business matches the
+                    // name.
+                    return Explore_Business();
+                }
+
+                // Search non-business 
+                List<List<SVInfo>> ss = new List<List<SVInfo>>();
+                ss.Add( FindService( string.Empty));
+                return ss;
+                
+
+            }
+            catch (UddiException ex)
+            {
+                string message = String.Empty;
+
+                switch(ex.Number)
+                {
+                    case UddiException.ErrorType.E_invalidKeyPassed:
+                        message = "UDDI exception: Please check that the entered keyword is correct";
+                        break;
+                    case UddiException.ErrorType.E_busy:
+                        message = "UDDI exception: Server is currently busy, please try later.";
+                        break;
+                    default :
+                        message = "Unknown error occured: " + ex.Message.ToString();
+                        break;
+                }
+
+                MessageBox.Show(message);
+                return null;
+            }
+
+            catch (ThreadAbortException)    // Search cancelled by user action
+            {
+               // dont display any messages 
+                return null;
+            }
+            catch (TypeInitializationException ex)  // Manages proxy exception problem when using Microsoft.Uddi.Sdk.dll under Windows 7 
+            {
+                MessageBox.Show(ex.Message.ToString());
+                return null;
+            }
+            
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message.ToString());
+                return null;
+            }
+            finally
+            {
+            }
+        }
+        
+   /***************************************************************************
+   *       FindService method           *
+   *                 add(s) all found services to the list      *
+   **************************************/
+        private List<SVInfo> FindService(string businessKey)
+
+        
+        {
+            SVInfo svinfo;
+            FindService findServices = new FindService();
+            // An empty key means the search is not limited to one business.
+            if (businessKey != String.Empty)
+                findServices.BusinessKey = businessKey;
+
+            // defines what is needed for the search
+            findServices.FindQualifiers = _qualifiers;
+
+            // Leaving TModelKeys unset when empty keeps the search from filtering by tModel.
+            if(_tTModelKeys.Count > 0)
+
+                findServices.TModelKeys = _tTModelKeys;
+
+            // An empty service name becomes "%", which the registry treats as a wildcard, so every
+            // service is matched. A null service fails here and the call throws.
+            string name = service == string.Empty ? "%" : service;
+       
+            findServices.Names.Add(name.Trim());
+
+            try
+            {
+                ServiceList sList = findServices.Send();
+
+                // Any exception below is swallowed, so callers see null the same way as an empty
+                // reply.
+                if (sList == null) return null;
+
+                // list of all service(s)       
+                List<SVInfo> sInfoList = new List<SVInfo>();
+
+                // For each service found in the query
+
+                foreach (Microsoft.Uddi.Service.ServiceInfo info in sList.ServiceInfos)
+                {   
+                    // svinfo is a struct, so each Add copies the values and reusing the same local
+                    // across iterations is fine.
+                    svinfo.name = info.Name;
+                    svinfo.key = info.ServiceKey;
+                    svinfo.businesskey = info.BusinessKey;
+
+
+                    // get business name for each service
+
+                    GetBusinessDetail businessDetail = new GetBusinessDetail();
+                    businessDetail.BusinessKeys.Add(info.BusinessKey);
+                    BusinessDetail business = businessDetail.Send();
+                    // Only the first name of the first returned business is used. An empty result
+                    // throws, which the catch below turns into a null list for the whole business.
+                    svinfo.businessname = business.BusinessEntities[0].Names[0].Text;
+                    
+
+                    // get endpoint for each service
+                    GetServiceDetail serviceDetail = new GetServiceDetail();
+                    serviceDetail.ServiceKeys.Add(info.ServiceKey);
+                    ServiceDetail detail = serviceDetail.Send();
+                    // Only the first binding's access point is kept. A service with no binding
+                    // template throws, so the entire list for this business is lost, not just this
+                    // service.
+                    svinfo.endpoint = detail.BusinessServices[0].BindingTemplates[0].AccessPoint.Text;
+                    
+
+                     // finally add to the service list
+                    sInfoList.Add(svinfo);
+                }
+
+                return sInfoList;
+            }
+            catch (Exception )
+            {
+              
+                return null;
+            }
+        }
+
+            /***************************************************************************
+          *       Explore_Business   *
+          *    get business key for all relevant businesses      *
+          **************************/
+
+        private List<List<SVInfo>> Explore_Business()
+        {
+
+            // define the business mathcing the query
+
+            FindBusiness findBusinesses = new FindBusiness();
+
+            findBusinesses.Names.Add(business.Trim());
+
+            findBusinesses.FindQualifiers.Add(FindQualifier.OrAllKeys);
+
+
+            // Search business registry
+            try
+            {
+
+                // List of all valid business(s)
+                BusinessList businessList = findBusinesses.Send();
+
+                // if no businesses found
+                if (0 == businessList.BusinessInfos.Count)
+                    return null;
+
+                List<List<SVInfo>> stest = new List<List<SVInfo>>();
+                                
+                // For each business find each service - 'explore each busines'
+                foreach (Microsoft.Uddi.Business.BusinessInfo info in businessList.BusinessInfos)
+                {
+                    // Businesses without a key are skipped, so the outer list can be shorter than
+                    // the number of matches.
+                    if(info.BusinessKey != null)
+                    stest.Add(FindService(info.BusinessKey));
+                }
+                
+                return stest;
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message.ToString());
+                return null;
+            }
+        }
+
+        private StringCollection _tTModelKeys = null;
+        private FindQualifierCollection _qualifiers = null;
+    }
+
+    /// <summary>
+    /// One row of search output; fields are filled from separate inquiries per service.
+    /// </summary>
+    public struct SVInfo
+    {
+        public string name;
+        public string key;
+        public string endpoint;
+        public string businesskey;
+        public string businessname;
+    }
+}
