@@ -86,7 +86,7 @@ namespace UDDI_Search
                 FindTModel findtmodel = new FindTModel();
                 // OrAllKeys lets a service match any of the collected tModel keys instead of all
                 // of them.
-                findtmodel.FindQualifiers.Add(FindQualifier.OrAllKeys);
+                _qualifiers.Add(FindQualifier.OrAllKeys);
                 findtmodel.Name = tmodel;
 
                 try

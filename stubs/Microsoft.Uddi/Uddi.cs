@@ -142,12 +142,11 @@ namespace Microsoft.Uddi.Api
 {
     public class FindTModel
     {
-        public FindQualifierCollection FindQualifiers = new FindQualifierCollection();
         public string Name;
 
         public TModelList Send()
         {
-            return new TModelList { TModelInfos = Inquire.Send("find_tModel", "tModelInfo", Inquire.Content(FindQualifiers, "name", new[] { Name })).Select(e => new TModelInfo { TModelKey = (string)e.Attribute("tModelKey") }).ToList() };
+            return new TModelList { TModelInfos = Inquire.Send("find_tModel", "tModelInfo", Inquire.Content(null, "name", new[] { Name })).Select(e => new TModelInfo { TModelKey = (string)e.Attribute("tModelKey") }).ToList() };
         }
     }
 
