@@ -46,7 +46,7 @@ namespace Microsoft.Uddi
             }
         }
 
-        // findQualifiers, ExactNameMatch going as exactNameMatch, then an element named element a value
+        // findQualifiers (ExactNameMatch goes as exactNameMatch), then one element a value
         internal static object[] Content(FindQualifierCollection qualifiers, string element, IEnumerable<string> values)
         {
             return new object[] { qualifiers == null ? null : new XElement(Uddi + "findQualifiers", qualifiers.Select(q =>
