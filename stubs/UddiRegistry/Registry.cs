@@ -84,7 +84,7 @@ namespace UddiRegistry
             throw new NotSupportedException(request.Name.LocalName);
         }
 
-        // e.g. serviceList/serviceInfos/serviceInfo*, each with the keys and names of a service found
+        // e.g. serviceList/serviceInfos/serviceInfo*, each with the keys and names of an element found
         private static XElement List(string kind, IEnumerable<XElement> found)
         {
             return new XElement(Uddi + (kind + "List"), new XElement(Uddi + (kind + "Infos"),
