@@ -94,8 +94,7 @@ namespace UDDI_Search
                     // list of all tModels in the registry matching the query
                     TModelList tList = findtmodel.Send();
 
-                    // When no tModel matches, _tTModelKeys stays empty and the service search runs
-                    // without a tModel filter, not with one that matches nothing.
+                    // When no tModel matches, _tTModelKeys stays empty and FindService finds nothing.
                     if (tList.TModelInfos.Count == 0) return;
 
                     // for each tmodel found add the key to _tTModelKeys
@@ -104,7 +103,7 @@ namespace UDDI_Search
                 }
                 catch (Exception) 
                 { 
-                    // no tmodel found ignore
+                    throw;
                 }
             }
         }
@@ -206,6 +205,8 @@ namespace UDDI_Search
             if(_tTModelKeys.Count > 0)
 
                 findServices.TModelKeys = _tTModelKeys;
+            else if (tmodel.Trim() != String.Empty)
+                return new List<SVInfo>();
 
             // An empty service name becomes "%", which the registry treats as a wildcard, so every
             // service is matched. A null service fails here and the call throws.
@@ -217,8 +218,6 @@ namespace UDDI_Search
             {
                 ServiceList sList = findServices.Send();
 
-                // Any exception below is swallowed, so callers see null the same way as an empty
-                // reply.
                 if (sList == null) return null;
 
                 // list of all service(s)       
@@ -240,8 +239,7 @@ namespace UDDI_Search
                     GetBusinessDetail businessDetail = new GetBusinessDetail();
                     businessDetail.BusinessKeys.Add(info.BusinessKey);
                     BusinessDetail business = businessDetail.Send();
-                    // Only the first name of the first returned business is used. An empty result
-                    // throws, which the catch below turns into a null list for the whole business.
+                    // Only the first name of the first returned business is used.
                     svinfo.businessname = business.BusinessEntities[0].Names[0].Text;
                     
 
@@ -249,10 +247,9 @@ namespace UDDI_Search
                     GetServiceDetail serviceDetail = new GetServiceDetail();
                     serviceDetail.ServiceKeys.Add(info.ServiceKey);
                     ServiceDetail detail = serviceDetail.Send();
-                    // Only the first binding's access point is kept. A service with no binding
-                    // template throws, so the entire list for this business is lost, not just this
-                    // service.
-                    svinfo.endpoint = detail.BusinessServices[0].BindingTemplates[0].AccessPoint.Text;
+                    // Only the first binding's access point is kept; a service with no binding has none.
+                    svinfo.endpoint = detail.BusinessServices[0].BindingTemplates.Count == 0 ? null
+                        : detail.BusinessServices[0].BindingTemplates[0].AccessPoint.Text;
                     
 
                      // finally add to the service list
@@ -264,7 +261,7 @@ namespace UDDI_Search
             catch (Exception )
             {
               
-                return null;
+                throw;
             }
         }
 

@@ -68,7 +68,7 @@ namespace UDDI_Search.Tests
         {
             Assert.Equal(new[] { "Hotel" }, Names(Search(Url, "", "Booking API v1", "")));
             Assert.Equal(new[] { "Hotel,hotel search" }, Names(Search(Url, "", "Booking API", "")));
-            Assert.Equal(new[] { All }, Names(Search(Url, "", "Nothing", "")));
+            Assert.Equal(new[] { "" }, Names(Search(Url, "", "Nothing", "")));
         }
 
         [Fact]
@@ -79,18 +79,19 @@ namespace UDDI_Search.Tests
         }
 
         [Fact]
-        public void RegistryThatDoesNotAnswerGivesANullList()
+        public void RegistryThatDoesNotAnswerShowsAnError()
         {
-            Assert.Equal(new[] { "null" }, Names(Search(FreePort() + "inquire", "", "", "")));
+            // The error goes to a message box, which throws where there is no display
+            Assert.Throws<System.TypeInitializationException>(() => Search(FreePort() + "inquire", "", "", ""));
         }
 
         [Fact]
-        public void ServiceWithoutBindingTemplateLosesItsBusinessList()
+        public void ServiceWithoutBindingTemplateKeepsItsBusinessList()
         {
             XElement data = XElement.Load("registry.xml");
             data.Descendants().First(e => e.Name.LocalName == "bindingTemplates").Remove();
             data.Save("nobinding.xml");
-            Assert.Equal(new[] { "null", "hotel search" }, Names(Search(Start("nobinding.xml"), "Acme", "", "")));
+            Assert.Equal(new[] { "Hotel,Hotel Rates", "hotel search" }, Names(Search(Start("nobinding.xml"), "Acme", "", "")));
         }
     }
 }
