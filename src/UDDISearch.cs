@@ -76,7 +76,7 @@ namespace UDDI_Search
 
             _qualifiers.Capacity = 1000;
 
-            _tTModelKeys = new StringCollection();
+            _tModelKeys = new StringCollection();
 
             // A null tmodel throws here, before any query is sent; Search reports that as a
             // general error.
@@ -94,12 +94,12 @@ namespace UDDI_Search
                     // list of all tModels in the registry matching the query
                     TModelList tList = findtmodel.Send();
 
-                    // When no tModel matches, _tTModelKeys stays empty and FindService finds nothing.
+                    // When no tModel matches, _tModelKeys stays empty and FindService finds nothing.
                     if (tList.TModelInfos.Count == 0) return;
 
-                    // for each tmodel found add the key to _tTModelKeys
+                    // for each tmodel found add the key to _tModelKeys
                     foreach (Microsoft.Uddi.ServiceType.TModelInfo info in tList.TModelInfos)
-                       _tTModelKeys.Add(info.TModelKey);
+                       _tModelKeys.Add(info.TModelKey);
                 }
                 catch (Exception) 
                 { 
@@ -202,9 +202,9 @@ namespace UDDI_Search
             findServices.FindQualifiers = _qualifiers;
 
             // Leaving TModelKeys unset when empty keeps the search from filtering by tModel.
-            if(_tTModelKeys.Count > 0)
+            if(_tModelKeys.Count > 0)
 
-                findServices.TModelKeys = _tTModelKeys;
+                findServices.TModelKeys = _tModelKeys;
             else if (tmodel.Trim() != String.Empty)
                 return new List<SVInfo>();
 
@@ -314,7 +314,7 @@ namespace UDDI_Search
             }
         }
 
-        private StringCollection _tTModelKeys = null;
+        private StringCollection _tModelKeys = null;
         private FindQualifierCollection _qualifiers = null;
     }
 
