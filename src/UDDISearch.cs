@@ -136,9 +136,9 @@ namespace UDDI_Search
                 }
 
                 // Search non-business 
-                List<List<SVInfo>> ss = new List<List<SVInfo>>();
-                ss.Add( FindService( string.Empty));
-                return ss;
+                List<List<SVInfo>> serviceLists = new List<List<SVInfo>>();
+                serviceLists.Add( FindService( string.Empty));
+                return serviceLists;
                 
 
             }
@@ -293,7 +293,7 @@ namespace UDDI_Search
                 if (0 == businessList.BusinessInfos.Count)
                     return null;
 
-                List<List<SVInfo>> stest = new List<List<SVInfo>>();
+                List<List<SVInfo>> serviceLists = new List<List<SVInfo>>();
                                 
                 // For each business find each service - 'explore each busines'
                 foreach (Microsoft.Uddi.Business.BusinessInfo info in businessList.BusinessInfos)
@@ -301,10 +301,10 @@ namespace UDDI_Search
                     // Businesses without a key are skipped, so the outer list can be shorter than
                     // the number of matches.
                     if(info.BusinessKey != null)
-                    stest.Add(FindService(info.BusinessKey));
+                    serviceLists.Add(FindService(info.BusinessKey));
                 }
                 
-                return stest;
+                return serviceLists;
 
             }
             catch (Exception ex)
